@@ -545,7 +545,7 @@ namespace Hi_Fi
             switch (screenMode)
             {
                 case 1:
-                    Image img = Image.FromFile(@"..\..\data\img\buttons_" + language + ".png");
+                    Image img = Image.FromFile("../../data/img/buttons_" + language + ".png");
                     pictureBox1.Image = img;
 
                     listBox1Pronunciation.Clear();
@@ -603,7 +603,7 @@ namespace Hi_Fi
                 case 6:
                     // The picture file has the same name as the data file without ".xml", for
                     // example "museum_cs.png" for "museum_cs.xml".
-                    Image img2 = Image.FromFile(@"..\..\data\img\" + docName.Substring(0, docName.Length - 4) +".png");
+                    Image img2 = Image.FromFile("../../data/img/" + docName.Substring(0, docName.Length - 4) +".png");
                     pictureBox1.Image = img2;
                     label4.Hide();
 
@@ -636,7 +636,7 @@ namespace Hi_Fi
                     break;
 
                 case 7:
-                    Image img3 = Image.FromFile(@"..\..\data\img\" + docName.Substring(0, docName.Length - 4) + ".png");
+                    Image img3 = Image.FromFile("../../data/img/" + docName.Substring(0, docName.Length - 4) + ".png");
                     pictureBox1.Image = img3;
                     label4.Text = "";
                     infoPronunciation.Clear();
