@@ -570,8 +570,9 @@ namespace Hi_Fi
 
                     }
                     // SetSelected fires SelectedIndexChanged, which is silenced only because
-                    // callFirstTime was set at the top.
-                    listBox1.SetSelected(selectedItem, true);
+                    // callFirstTime was set at the top. An index past the rebuilt list, kept from
+                    // before speech went off, falls back to its last item.
+                    listBox1.SetSelected(Math.Min(selectedItem, listBox1.Items.Count - 1), true);
                     break;
 
                 case 2: //population a distribution
@@ -771,7 +772,9 @@ namespace Hi_Fi
                         return;
                     }
                     //Repeat v prvni obrazovce
-                    if (audio == 1 && screenMode != 4 && list[x].Attributes["name"].Value == "repeat")
+                    // Only mode 1 with audio off maps x to item x + 1 (and lists no Repeat); on the
+                    // other screens Repeat with audio off rereads silently instead of opening a file.
+                    if ((audio == 1 || screenMode != 1) && screenMode != 4 && list[x].Attributes["name"].Value == "repeat")
                     {
                         repeated = true;
                         playMessage(label1.Text, label2.Text, label3.Text, listBox1);
@@ -1061,8 +1064,9 @@ namespace Hi_Fi
                             break;
                     }                  
                 }
-                // Rebuilding applies the new audio state to the list; the previous index is kept,
-                // and it is -1 only when nothing was selected.
+                // Rebuilding applies the new audio state to the list; the previous index is kept
+                // (on the intro, the last item where the shorter list lacks it), and it is -1 only
+                // when nothing was selected.
                 showScreen(doc, docName, listBox1.SelectedIndex);
                 playMessage(label1.Text, label2.Text, label3.Text, listBox1);
             }
