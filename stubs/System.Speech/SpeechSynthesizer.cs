@@ -2,7 +2,6 @@
 // It holds only what the kiosk calls. Instead of sounding, each prompt is written to standard
 // output as one line with the selected voice, the rate at the time it was given, and the text.
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 
