@@ -28,8 +28,8 @@ namespace Hi_Fi
         }
 
         /// <summary>
-        /// The history holds at most ten levels. Each forward step increments depth without a bound
-        /// check, so the eleventh nested screen throws IndexOutOfRangeException.
+        /// The history holds at most ten levels. A forward step from the last level puts its screen
+        /// on that level instead of a new one.
         /// </summary>
         const int maxDepth = 10;
         private SelectionHistory[] selectionHistory = new SelectionHistory[maxDepth];
@@ -546,6 +546,7 @@ namespace Hi_Fi
             {
                 case 1:
                     Image img = Image.FromFile("../../data/img/buttons_" + language + ".png");
+                    pictureBox1.Image?.Dispose();
                     pictureBox1.Image = img;
 
                     listBox1Pronunciation.Clear();
@@ -595,9 +596,9 @@ namespace Hi_Fi
                     }
                     else
                     {
-                        // The list is hidden but kept empty, so Enter on this screen only rereads
-                        // it.
-                        listBox1.Hide();
+                        // The list is kept empty and blends into the form background; it keeps
+                        // the keys, so Enter on this screen only rereads it.
+                        listBox1.BackColor = BackColor;
                     }
                     break;
 
@@ -605,6 +606,7 @@ namespace Hi_Fi
                     // The picture file has the same name as the data file without ".xml", for
                     // example "museum_cs.png" for "museum_cs.xml".
                     Image img2 = Image.FromFile("../../data/img/" + docName.Substring(0, docName.Length - 4) +".png");
+                    pictureBox1.Image?.Dispose();
                     pictureBox1.Image = img2;
                     label4.Hide();
 
@@ -638,6 +640,7 @@ namespace Hi_Fi
 
                 case 7:
                     Image img3 = Image.FromFile("../../data/img/" + docName.Substring(0, docName.Length - 4) + ".png");
+                    pictureBox1.Image?.Dispose();
                     pictureBox1.Image = img3;
                     label4.Text = "";
                     infoPronunciation.Clear();
@@ -751,6 +754,9 @@ namespace Hi_Fi
                     // Reloads the XML items so a listed index can be mapped back: mode 7 uses x +
                     // 6, mode 1 with audio off uses x + 1.
                     XmlNodeList list = doc.SelectNodes("screen/list/item");
+                    // Every list shows the last XML items (mode 1 with audio off leaves out item
+                    // 0, modes 6 and 7 show only the last one or two), so this is the shown item.
+                    int xmlItem = list.Count - listBox1.Items.Count + x;
      
                     // Office hours read every info line slowly (four steps below normal) and then
                     // restore the rate. The queue keeps the rate each line was queued at.
@@ -772,9 +778,8 @@ namespace Hi_Fi
                         return;
                     }
                     //Repeat v prvni obrazovce
-                    // Only mode 1 with audio off maps x to item x + 1 (and lists no Repeat); on the
-                    // other screens Repeat with audio off rereads silently instead of opening a file.
-                    if ((audio == 1 || screenMode != 1) && screenMode != 4 && list[x].Attributes["name"].Value == "repeat")
+                    // With audio off, Repeat rereads silently instead of opening a file.
+                    if (screenMode != 4 && list[xmlItem].Attributes["name"].Value == "repeat")
                     {
                         repeated = true;
                         playMessage(label1.Text, label2.Text, label3.Text, listBox1);
@@ -782,7 +787,7 @@ namespace Hi_Fi
                         return;
                     }
 
-                    if (screenMode != 4 && list[x].Attributes["name"].Value == "history")
+                    if (screenMode != 4 && list[xmlItem].Attributes["name"].Value == "history")
                     {
                         // History goes back to the current level's screen, selecting the first
                         // item, without changing depth.
@@ -816,7 +821,7 @@ namespace Hi_Fi
                                         // The selection is saved before depth grows, so Backspace
                                         // can restore it on this level.
                                         selectionHistory[depth].selectedItem = x;
-                                        depth++;
+                                        depth = Math.Min(depth + 1, maxDepth - 1);
                                         selectionHistory[depth].selectedScreen = file;
 
                                         docName = "prepared_visits" + "_" + language + ".xml";
@@ -827,7 +832,7 @@ namespace Hi_Fi
                                     else
                                     {
                                         selectionHistory[depth].selectedItem = x;
-                                        depth++;
+                                        depth = Math.Min(depth + 1, maxDepth - 1);
                                         selectionHistory[depth].selectedScreen = file;
                                         
                                         docName = "menu" + "_" + language + ".xml";
@@ -839,7 +844,7 @@ namespace Hi_Fi
                             else
                             {
                                 selectionHistory[depth].selectedItem = x;
-                                depth++;
+                                depth = Math.Min(depth + 1, maxDepth - 1);
                                 selectionHistory[depth].selectedScreen = file;
 
                                 docName = file + "_" + language + ".xml";
@@ -856,10 +861,10 @@ namespace Hi_Fi
                         case 7:
                             // In these modes the name attribute of the chosen item is the base
                             // name of the next screen file.
-                            String attribute_title = list[x].Attributes["name"].Value;
+                            String attribute_title = list[xmlItem].Attributes["name"].Value;
 
                             selectionHistory[depth].selectedItem = x;
-                            depth++;
+                            depth = Math.Min(depth + 1, maxDepth - 1);
                             selectionHistory[depth].selectedScreen = attribute_title;
 
                             docName = attribute_title + "_" + language + ".xml";
@@ -1115,29 +1120,29 @@ namespace Hi_Fi
                     doc.Load(@"..\..\data\" + docName);
                     showScreen(doc, docName, 0); 
                     playMessage(label1.Text, label2.Text, label3.Text, listBox1);                                             
-                }
 
-                if (visitPrepared)
-                {
-                    selectionHistory[depth].selectedItem = 0;
-                    depth++;
-                    selectionHistory[depth].selectedScreen = "prepared_visits";
+                    if (visitPrepared)
+                    {
+                        selectionHistory[depth].selectedItem = 0;
+                        depth = Math.Min(depth + 1, maxDepth - 1);
+                        selectionHistory[depth].selectedScreen = "prepared_visits";
 
-                    docName = "prepared_visits" + "_" + language + ".xml";
-                    doc.Load(@"..\..\data\" + docName);
-                    showScreen(doc, docName, 0);
-                    playMessage(label1.Text, label2.Text, label3.Text, listBox1);
-                }
-                else
-                {
-                    selectionHistory[depth].selectedItem = 0;
-                    depth++;
-                    selectionHistory[depth].selectedScreen = "menu";
+                        docName = "prepared_visits" + "_" + language + ".xml";
+                        doc.Load(@"..\..\data\" + docName);
+                        showScreen(doc, docName, 0);
+                        playMessage(label1.Text, label2.Text, label3.Text, listBox1);
+                    }
+                    else
+                    {
+                        selectionHistory[depth].selectedItem = 0;
+                        depth = Math.Min(depth + 1, maxDepth - 1);
+                        selectionHistory[depth].selectedScreen = "menu";
                                    
-                    docName = "menu" + "_" + language + ".xml";
-                    doc.Load(@"..\..\data\" + docName);
-                    showScreen(doc, docName, 0);
-                    playMessage(label1.Text, label2.Text, label3.Text, listBox1);                
+                        docName = "menu" + "_" + language + ".xml";
+                        doc.Load(@"..\..\data\" + docName);
+                        showScreen(doc, docName, 0);
+                        playMessage(label1.Text, label2.Text, label3.Text, listBox1);                
+                    }
                 }
             }
 

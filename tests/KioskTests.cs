@@ -24,9 +24,9 @@ namespace Hi_Fi.Tests
 
     /// <summary>
     /// Drives the shown kiosk as the program does: a key goes to ProcessDialogKey and, where that
-    /// does not take it, to the list box as a key-down message, which raises its KeyDown before
-    /// the list box's own handling. Arrow keys belong to the list box alone. DoEvents stands in
-    /// for the message loop between two keys.
+    /// does not take it, to the list box as a key-down message while the list box can hold the
+    /// focus; this raises its KeyDown before the list box's own handling. Arrow keys belong to the
+    /// list box alone. DoEvents stands in for the message loop between two keys.
     /// </summary>
     public class KioskTests : IDisposable
     {
@@ -60,7 +60,7 @@ namespace Hi_Fi.Tests
         {
             foreach (Keys key in keys)
             {
-                if (key == Keys.Up || key == Keys.Down || !form.DialogKey(key))
+                if ((key == Keys.Up || key == Keys.Down || !form.DialogKey(key)) && list.CanSelect)
                 {
                     Message keyDown = Message.Create(list.Handle, WM_KEYDOWN, (IntPtr)key, IntPtr.Zero);
                     typeof(ListBox).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(list, new object[] { keyDown });
@@ -289,7 +289,7 @@ namespace Hi_Fi.Tests
         [Fact]
         public void EmergencyHoldsTheScreenUntilCancelled()
         {
-            Press(Keys.Down, Keys.Return, Keys.A, Keys.E);
+            Press(Keys.Down, Keys.Return, Keys.A, Keys.E, Keys.I);
             Assert.Equal("Nouzové volání", Title);
             Spoken();
 
@@ -318,6 +318,11 @@ namespace Hi_Fi.Tests
             // Back from a screen opened from these visits steps over the identification level.
             Press(Keys.Return, Keys.Back);
             Assert.Equal("Vítejte", Title);
+
+            // Each I opens the visits a level deeper, past the ten levels of the history.
+            Press(Keys.I, Keys.I, Keys.I, Keys.I, Keys.I, Keys.I, Keys.I, Keys.I, Keys.I, Keys.I, Keys.I);
+            Press(Keys.Back);
+            Assert.Equal("Vaše návštěvy", Title);
         }
 
         [Fact]
