@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Speech.Synthesis;
 using System.Xml;
-using System.Speech.AudioFormat;
 
 namespace Hi_Fi
 {

@@ -69,12 +69,3 @@ namespace System.Speech.Synthesis
         }
     }
 }
-
-namespace System.Speech.AudioFormat
-{
-    public enum AudioChannel
-    {
-        Mono = 1,
-        Stereo = 2
-    }
-}
