@@ -238,8 +238,7 @@ namespace Hi_Fi
                         {
                             // Fallback to the first installed voice. If no voice is installed this
                             // throws too, and the outer catch closes the form.
-                            System.Speech.Synthesis.InstalledVoice iv = reader.GetInstalledVoices()[0];
-                            System.Speech.Synthesis.VoiceInfo vi = iv.VoiceInfo;
+                            VoiceInfo vi = reader.GetInstalledVoices()[0].VoiceInfo;
                             // Shows which fallback voice was picked before it is used.
                             MessageBox.Show(vi.Name);
                             reader.SelectVoice(vi.Name);
@@ -398,8 +397,7 @@ namespace Hi_Fi
 
                 // Calling the handler here appends the current item to the queue. If callFirstTime
                 // is still true, the call only clears the flag and reads nothing.
-                EventArgs e = new EventArgs();
-                listBox1_SelectedIndexChanged(this, e);
+                listBox1_SelectedIndexChanged(this, new EventArgs());
 
                 if (initialScreen)
                 { 
@@ -421,13 +419,10 @@ namespace Hi_Fi
             callFirstTime = true;
             listBox1.Items.Clear();
 
-            XmlElement root;
-            
             //Zjisteni screenMode
-            root = (XmlElement)doc.DocumentElement.FirstChild;
             // The first child of the root must hold the mode number as plain text; anything else
             // makes int.Parse throw.
-            screenMode = int.Parse(root.InnerText);
+            screenMode = int.Parse(doc.DocumentElement.FirstChild.InnerText);
 
             //Nazvy a popisky
             XmlNode node = doc.SelectSingleNode("screen/titles/item");
@@ -647,15 +642,12 @@ namespace Hi_Fi
                     // Every XML item except the last two becomes one line of info text in label4.
                     for (int i = 0; i < list.Count - 2; i++)
                     { 
-                        string pB1_info;
-                        pB1_info = list[i].Attributes["info"].Value;
-                        label4.Text += pB1_info + "\n";
+                        label4.Text += list[i].Attributes["info"].Value + "\n";
                     }
 
                     for (int i = 0; i < list.Count - 2; i++)
                     {
-                        string pB1_pronunciation;
-                        pB1_pronunciation = list[i].Attributes["pronunciation"].Value;
+                        string pB1_pronunciation = list[i].Attributes["pronunciation"].Value;
 
                         if (pB1_pronunciation == "")
                         {
