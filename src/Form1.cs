@@ -647,15 +647,15 @@ namespace Hi_Fi
 
                     for (int i = 0; i < list.Count - 2; i++)
                     {
-                        string pB1_pronunciation = list[i].Attributes["pronunciation"].Value;
+                        string pronunciation = list[i].Attributes["pronunciation"].Value;
 
-                        if (pB1_pronunciation == "")
+                        if (pronunciation == "")
                         {
                             infoPronunciation.Add(list[i].Attributes["info"].Value);
                         }
                         else
                         {
-                            infoPronunciation.Add(pB1_pronunciation);
+                            infoPronunciation.Add(pronunciation);
                         }
                     }
 
@@ -852,13 +852,13 @@ namespace Hi_Fi
                         case 7:
                             // In these modes the name attribute of the chosen item is the base
                             // name of the next screen file.
-                            String attribute_title = list[xmlItem].Attributes["name"].Value;
+                            String attribute_name = list[xmlItem].Attributes["name"].Value;
 
                             selectionHistory[depth].selectedItem = x;
                             depth = Math.Min(depth + 1, maxDepth - 1);
-                            selectionHistory[depth].selectedScreen = attribute_title;
+                            selectionHistory[depth].selectedScreen = attribute_name;
 
-                            docName = attribute_title + "_" + language + ".xml";
+                            docName = attribute_name + "_" + language + ".xml";
                             doc.Load(@"..\..\data\" + docName);
                             showScreen(doc, docName, 0);
                             playMessage(label1.Text, label2.Text, label3.Text, listBox1);
