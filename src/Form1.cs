@@ -114,8 +114,8 @@ namespace Hi_Fi
         /// </summary>
         private string language = "cs";
         /// <summary>
-        /// Decides whether identification leads to prepared_visits or to menu. Nothing in the shown
-        /// code ever changes it.
+        /// Decides whether identification leads to prepared_visits or to menu. Nothing in the kiosk
+        /// changes it.
         /// </summary>
         private bool visitPrepared = true;
 
